@@ -96,7 +96,7 @@ namespace BackgroundCorrection
     private static void ApplyLUT(Image<Gray, byte> image, byte[,] lut)
     {
       using (Matrix<byte> m = new Matrix<byte>(lut))
-        CvInvoke.LUT(image, image, m);
+        CvInvoke.LUT(image, m, image);
     }
 
     public void CorrectGamma(decimal gamma)

@@ -180,7 +180,7 @@ namespace BackgroundCorrection
         {
           // The channel is a separate image and must be assigned back into src.
           var tmp = src[i];
-          CvInvoke.LUT(tmp, tmp, m);
+          CvInvoke.LUT(tmp, m, tmp);
           src[i] = tmp;
         }
     }

@@ -23,7 +23,7 @@ namespace BackgroundCorrection
 
     public static double CalculateAvgLightness(Image<Gray, byte> source)
     {
-      MCvScalar avg = source.GetAverage();
+      Gray avg = source.GetAverage();
       return avg.Intensity;
     }
 
