@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using Mars.Common.Logging;
 using System;
-using Mars.Common.Handlers;
 using ImageProcessorModule.Properties;
 
 namespace ImageProcessorModule

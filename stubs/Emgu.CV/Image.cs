@@ -33,6 +33,10 @@ namespace Emgu.CV
       full = size;
       Stride = (size.Width * PixelBytes + 3) & ~3;
       Data = new byte[Stride * size.Height];
+      // The unused fourth byte of a Bgr pixel is kept opaque, since Mono's GDI+ reads it as alpha.
+      if (Space == 0)
+        for (var i = 3; i < Data.Length; i += 4)
+          Data[i] = 255;
     }
 
     public Image(int width, int height) : this(new Size(width, height))
