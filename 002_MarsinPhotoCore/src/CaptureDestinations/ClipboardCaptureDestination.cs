@@ -60,9 +60,9 @@ namespace Mars.inPhoto.Core.CaptureDestinations
 			using (var processedImage = new Bitmap(fileName))
 			{
 				Log.InfoFormat("Temporary image open from file for Clipboard");
-				// Clipboard access is marshalled to the scheduler and awaited, so the bitmap is
-				// still alive when SetImage runs.
-				scheduler.ScheduleAndWait(() => Clipboard.SetImage(processedImage));
+				// Clipboard access is marshalled to the scheduler and awaited. The clipboard gets its
+				// own copy, since Mono's keeps the image and reads it only when asked.
+				scheduler.ScheduleAndWait(() => Clipboard.SetImage(new Bitmap(processedImage)));
 			}
 			// A leftover temporary file is only logged, not treated as a failure.
 			try

@@ -1,0 +1,25 @@
+using System;
+using System.Drawing;
+
+namespace Mars.inPhoto.Core.UI
+{
+	/// <summary>
+	/// The main window as its presenter sees it.
+	/// </summary>
+	public interface IMainForm
+	{
+		event EventHandler Shown;
+		event EventHandler CaptureToFileClicked;
+		event EventHandler CaptureToClipboardClicked;
+		event EventHandler CaptureToTwainClicked;
+		event EventHandler UpdateAeAfClicked;
+		event EventHandler RotateLeftClicked;
+		event EventHandler RotateRightClicked;
+		event EventHandler RotationResetClicked;
+		void ShowFrame(Bitmap frame);
+		void ShowStatus(string text);
+		void Activate();
+		void Close();
+		void Invoke(Action action);
+	}
+}
