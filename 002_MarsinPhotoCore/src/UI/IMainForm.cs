@@ -9,6 +9,7 @@ namespace Mars.inPhoto.Core.UI
 	public interface IMainForm
 	{
 		event EventHandler Shown;
+		event EventHandler FormClosed;
 		event EventHandler CaptureToFileClicked;
 		event EventHandler CaptureToClipboardClicked;
 		event EventHandler CaptureToTwainClicked;
@@ -20,6 +21,10 @@ namespace Mars.inPhoto.Core.UI
 		void ShowStatus(string text);
 		void Activate();
 		void Close();
-		void Invoke(Action action);
+
+		/// <summary>
+		/// Runs the action on the window's thread, without waiting for it.
+		/// </summary>
+		void Post(Action action);
 	}
 }

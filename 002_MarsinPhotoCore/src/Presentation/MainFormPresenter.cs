@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Mars.Common.Logging;
+using Mars.inPhoto.Core.Messaging;
+using Mars.inPhoto.Core.Processing;
+using Mars.inPhoto.Core.Services;
+using Mars.inPhoto.Core.UI;
+using Mars.inPhoto.Voice;
+using AppSettings = Mars.inPhoto.Core.Properties.Settings;
+
+namespace Mars.inPhoto.Core.Presentation
+{
+	/// <summary>
+	/// Joins the main window to the controller, the status service, the other instances and the
+	/// voice commands. Captures run on their own thread, so the window keeps showing the preview.
+	/// </summary>
+	public class MainFormPresenter : IMainFormPresenter
+	{
+		private readonly ApplicationController controller;
+		private readonly StatusService status;
+		private readonly IInphotoMessenger messenger;
+		private readonly ICaptureDestination file;
+		private readonly ICaptureDestination clipboard;
+		private readonly ICaptureDestination twain;
+		private IMainForm form;
+		private int capturing;
+
+		public MainFormPresenter(ApplicationController controller, StatusService status, IInphotoMessenger messenger,
+			ICaptureDestination file, ICaptureDestination clipboard, ICaptureDestination twain)
+		{
+			this.controller = controller;
+			this.status = status;
+			this.messenger = messenger;
+			this.file = file;
+			this.clipboard = clipboard;
+			this.twain = twain;
+		}
+
+		public void SetMainForm(IMainForm mainForm)
+		{
+			form = mainForm;
+			form.Shown += (s, e) => controller.ConnectCamera(controller.FindCameras().First());
+			form.FormClosed += (s, e) =>
+			{
+				controller.Stop();
+				AppSettings.Default.Save();
+			};
+			controller.NextPreviewFrame.Subscribe(frame => form.Post(() => form.ShowFrame(frame)));
+			status.Changed += text => form.Post(() => form.ShowStatus(text));
+
+			form.CaptureToFileClicked += (s, e) => Capture(file, false);
+			form.CaptureToClipboardClicked += (s, e) => Capture(clipboard, false);
+			form.CaptureToTwainClicked += (s, e) => Capture(twain, false);
+			form.UpdateAeAfClicked += (s, e) => controller.UpdateAeAf();
+			form.RotateLeftClicked += (s, e) => controller.RotateLeft();
+			form.RotateRightClicked += (s, e) => controller.RotateRight();
+			form.RotationResetClicked += (s, e) => controller.RotationReset();
+
+			messenger.CommandLineReceived += (s, e) => form.Post(() =>
+			{
+				if (e.Data.Shutdown)
+					form.Close();
+				else if (e.Data.Activate)
+					form.Activate();
+			});
+			messenger.LogMessageReceived += (s, e) => Log.Info("Message from another instance: " + e.Data);
+
+			var listener = InPhotoCommandListener.Instance;
+			listener.CaptureToTwain += (s, e) => Capture(twain, true);
+			listener.CaptureToFile += (s, e) => Capture(file, true);
+			listener.UpdateAeAf += (s, e) => controller.UpdateAeAf();
+		}
+
+		/// <summary>
+		/// A voice capture first runs the spoken countdown. A capture asked for while one runs is
+		/// ignored.
+		/// </summary>
+		private void Capture(ICaptureDestination destination, bool countdown)
+		{
+			if (Interlocked.Exchange(ref capturing, 1) == 1)
+				return;
+			var thread = new Thread(() =>
+			{
+				try
+				{
+					if (countdown)
+						Informant.Instance.Execute();
+					controller.CaptureImage(destination);
+				}
+				catch (Exception ex)
+				{
+					Log.ErrorFormat("Capture failed: {0}", ex);
+				}
+				finally
+				{
+					capturing = 0;
+				}
+			}) { IsBackground = true, Name = "Capture" };
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+		}
+	}
+}
