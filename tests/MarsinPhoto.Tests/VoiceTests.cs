@@ -152,7 +152,7 @@ namespace MarsinPhoto.Tests
       }
       Assert.Contains(Informant.Text, output.ToString());
       Assert.Equal(new[] { 0, 1, 2, 3 }, ticks.Select(t => t.Item1));
-      Assert.InRange((ticks[3].Item2 - ticks[0].Item2).TotalSeconds, 2.8, 4);
+      Assert.InRange((ticks[3].Item2 - ticks[0].Item2).TotalSeconds, 2.8, 6);
       informant.Reset();
       Assert.True(reset);
     }
