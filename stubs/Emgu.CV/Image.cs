@@ -39,10 +39,6 @@ namespace Emgu.CV
           Data[i] = 255;
     }
 
-    public Image(int width, int height) : this(new Size(width, height))
-    {
-    }
-
     /// <summary>
     /// Takes any pixel format; the colour is converted to this image's colour space.
     /// </summary>

@@ -57,11 +57,6 @@ namespace Emgu.CV.Util
 
     public int Size { get { return Points.Count; } }
 
-    public Point[] ToArray()
-    {
-      return Points.ToArray();
-    }
-
     public void Dispose()
     {
     }

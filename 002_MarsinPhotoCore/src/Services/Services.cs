@@ -53,19 +53,17 @@ namespace Mars.inPhoto.Core.Services
 	}
 
 	/// <summary>
-	/// Keeps the status line's text; Changed tells the window.
+	/// Logs each status line; Changed tells the window.
 	/// </summary>
 	public class StatusService : IStatusService
 	{
 		public event Action<string> Changed;
 
-		public string Text { get; private set; }
-
 		public void Update(Func<string> message)
 		{
-			Text = message();
-			Log.Info("Status: " + Text);
-			Changed?.Invoke(Text);
+			var text = message();
+			Log.Info("Status: " + text);
+			Changed?.Invoke(text);
 		}
 	}
 
