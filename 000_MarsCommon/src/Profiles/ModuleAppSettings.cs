@@ -21,6 +21,14 @@ namespace Mars.Common.Profiles
 		public abstract Action ProfileSavingCallback { get; }
 		public abstract Action LatestProfileModifiedCallback { get; }
 
+		/// <summary>
+		/// The setting names registered with this type.
+		/// </summary>
+		public string[] GetConfigSettings(SettingsType type)
+		{
+			return configSettings.Where(setting => setting.Value == type).Select(setting => setting.Key).ToArray();
+		}
+
 		protected PropertyNames<TSettings> PropertiesFor<TSettings>()
 		{
 			return new PropertyNames<TSettings>();
