@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Windows.Forms;
+using BackgroundCorrection;
 using ImageProcessorModule;
 using Mars.Common.Messaging;
+using Mars.Common.Profiles;
 using Mars.inPhoto.Core.Bootstrap;
 using Mars.inPhoto.Core.CaptureDestinations;
 using Mars.inPhoto.Core.CommandLine;
@@ -12,6 +14,7 @@ using Mars.inPhoto.Core.Presentation;
 using Mars.inPhoto.Core.Processing;
 using Mars.inPhoto.Core.Services;
 using Mars.inPhoto.Core.UI;
+using Mars.inPhoto.Voice;
 
 namespace Mars.inPhoto.Core
 {
@@ -29,6 +32,7 @@ namespace Mars.inPhoto.Core
 			var messenger = new Lazy<IInphotoMessenger>(() => new InphotoMessenger(isCli));
 			var appInfo = new ApplicationInformation();
 			var status = new StatusService();
+			var profiles = new ProfileManager(new BackgroundCorrectionAppSettings(), new VoiceModuleAppSettings());
 			// The controller is made after the protection check, which decides the demo text.
 			Func<ApplicationController> controller = () =>
 			{
@@ -38,7 +42,7 @@ namespace Mars.inPhoto.Core
 			};
 			if (isCli)
 			{
-				new ConsoleBootstrapperOld(cmdLine, messenger, appInfo, () => new ConsoleApplication(controller(), cmdLine)).Run();
+				new ConsoleBootstrapper(cmdLine, messenger, appInfo, () => new ConsoleApplication(controller(), cmdLine, profiles)).Run();
 				return;
 			}
 			var mainForm = new Lazy<IMainForm>(() => new MainForm());
@@ -47,7 +51,7 @@ namespace Mars.inPhoto.Core
 				var messaging = new MessagingService();
 				var tools = new ExternalToolsService();
 				var names = new FileNameProvider();
-				return new MainFormPresenter(controller(), status, messenger.Value,
+				return new MainFormPresenter(controller(), status, messenger.Value, profiles,
 					new FileCaptureDestination(() => new ImageSaver(names), messaging, tools),
 					new ClipboardCaptureDestination(new ControlScheduler((Form)mainForm.Value), messaging, tools),
 					new TwainCaptureDestination(names, tools));

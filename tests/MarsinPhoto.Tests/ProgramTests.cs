@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -8,10 +10,12 @@ using System.Reflection;
 using System.Speech.Recognition;
 using System.Threading;
 using System.Windows.Forms;
+using BackgroundCorrection;
 using ImageProcessorModule;
 using Mars.Common;
 using Mars.Common.Messaging;
 using Mars.Common.Processing;
+using Mars.Common.Profiles;
 using Mars.Common.Tools;
 using Mars.inPhoto.Core;
 using Mars.inPhoto.Core.CaptureDestinations;
@@ -51,10 +55,23 @@ namespace MarsinPhoto.Tests
       Assert.True(condition());
     }
 
-    private static Process Start(string args)
+    private static Process Start(string args, bool output = false)
     {
       var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mars.inPhoto.exe");
-      return Process.Start(new ProcessStartInfo("mono", exe + " " + args) { UseShellExecute = false });
+      return Process.Start(new ProcessStartInfo("mono", exe + " " + args) { UseShellExecute = false, RedirectStandardOutput = output });
+    }
+
+    /// <summary>
+    /// Runs the program with -cli and returns what it printed.
+    /// </summary>
+    private static string RunCli(string args)
+    {
+      using (var cli = Start("-cli " + args, true))
+      {
+        var output = cli.StandardOutput.ReadToEnd();
+        Assert.True(cli.WaitForExit(60000));
+        return output;
+      }
     }
 
     [Fact]
@@ -130,7 +147,7 @@ namespace MarsinPhoto.Tests
       controller.Initialize();
       var form = new MainForm();
       var tools = new ExternalToolsService();
-      new MainFormPresenter(controller, status, messenger,
+      new MainFormPresenter(controller, status, messenger, new ProfileManager(),
         new FileCaptureDestination(() => new ImageSaver(new FileNameProvider()), new MessagingService(), tools),
         new ClipboardCaptureDestination(new ControlScheduler(form), new MessagingService(), tools),
         new TwainCaptureDestination(new FileNameProvider(), tools)).SetMainForm(form);
@@ -154,15 +171,118 @@ namespace MarsinPhoto.Tests
 
         new InphotoMessenger(false).SendLogMessage("hello from the second instance");
         Assert.Contains("hello from the second instance", File.ReadAllText(Path.Combine(AppInfo.UserDataDir, "Logs", "MainLog.log")));
+        new InphotoMessenger(false).SendCommandLine(new CommandLineParameters { Profile = "window" });
+        Assert.Equal("window", Settings.Default.Profile);
         new InphotoMessenger(false).SendCommandLine(new CommandLineParameters { Shutdown = true });
         Until(() => form.IsDisposed);
         Assert.False(controller.IsCameraConnected);
+        Assert.True(File.Exists(Path.Combine(AppInfo.UserDataDir, "Profiles", "window.xml")));
       }
       finally
       {
         messenger.Stop();
         controller.Stop();
       }
+    }
+
+    [Fact]
+    public void TheCliSavesTheProcessedPictureAndRefusesAnExistingFile()
+    {
+      Directory.CreateDirectory(folder);
+      var path = Path.Combine(folder, "out.jpg");
+      Assert.Contains("Saved " + path, RunCli("-saveas " + path));
+      var written = File.ReadAllBytes(path);
+      using (var saved = new Bitmap(path))
+      {
+        Assert.True(saved.Width < 512);
+        Assert.Contains(Enumerable.Range(0, saved.Width), x => saved.GetPixel(x, saved.Height / 2).R > saved.GetPixel(x, saved.Height / 2).G + 60);
+      }
+      Assert.Contains("File already exists: " + path, RunCli("-saveas " + path));
+      Assert.Equal(written, File.ReadAllBytes(path));
+    }
+
+    [Fact]
+    public void TheCliClosesARunningGuiAndExitsWhenACliRuns()
+    {
+      Settings.Default.MessengerPort = 50701;
+      // The window takes commands once it is shown, which the status line tells in the log.
+      var log = Path.Combine(AppInfo.UserDataDir, "Logs", "MainLog.log");
+      Func<int> shown = () => File.Exists(log) ? File.ReadAllLines(log).Count(line => line.Contains("Status: Connected to")) : 0;
+      var before = shown();
+      var program = Start("");
+      try
+      {
+        Until(() => shown() > before);
+        Assert.Contains("GUI was successfully closed.", RunCli(""));
+        Assert.True(program.WaitForExit(20000));
+      }
+      finally
+      {
+        if (!program.HasExited)
+          program.Kill();
+      }
+
+      var cli = new InphotoMessenger(true);
+      cli.Start();
+      try
+      {
+        var output = RunCli("");
+        Assert.Contains("CLI is already running. Exiting.", output);
+        Assert.DoesNotContain("Nothing to do", output);
+      }
+      finally
+      {
+        cli.Stop();
+      }
+    }
+
+    [Fact]
+    public void ProfilesCarryTheBackgroundCorrectionAndTellBothModules()
+    {
+      var correction = BackgroundCorrection.Properties.Settings.Default;
+      var told = new List<string>();
+      Action<object, string> note = (s, what) => told.Add(((ModuleAppSettings)s).ModuleId + " " + what);
+      BackgroundCorrectionAppSettings.ProfileChanged += (s, e) => note(s, "changed " + e.Data);
+      BackgroundCorrectionAppSettings.ProfileSaving += (s, e) => note(s, "saving");
+      BackgroundCorrectionAppSettings.ProfileUpdated += (s, e) => note(s, "updated " + e.Data);
+      BackgroundCorrectionAppSettings.LatestProfileModified += (s, e) => note(s, "modified");
+      VoiceModuleAppSettings.ProfileChanged += (s, e) => note(s, "changed " + e.Data);
+      VoiceModuleAppSettings.ProfileSaving += (s, e) => note(s, "saving");
+      VoiceModuleAppSettings.ProfileUpdated += (s, e) => note(s, "updated " + e.Data);
+      VoiceModuleAppSettings.LatestProfileModified += (s, e) => note(s, "modified");
+      var profiles = new ProfileManager(new BackgroundCorrectionAppSettings(), new VoiceModuleAppSettings());
+      correction.Enabled = true;
+      profiles.Save("on");
+      correction.Enabled = false;
+      profiles.Save("off");
+      Assert.Equal(new[] { "BackgroundCorrection saving", "Voice saving", "BackgroundCorrection updated on", "Voice updated on",
+        "BackgroundCorrection saving", "Voice saving", "BackgroundCorrection updated off", "Voice updated off" }, told);
+
+      // The ID crop would look for a face in the corrected picture, whose dark space background turns white.
+      Settings.Default.EnableImageProcessing = false;
+      var controller = new ApplicationController(new Worker()) { StatusService = new StatusService(), ImageProcessorFactory = () => new IDImageProcessorService() };
+      controller.Initialize();
+      Func<string, Bitmap> capture = name =>
+      {
+        told.Clear();
+        var cmdLine = new CommandLineService(new[] { "-cli", "-profile", name, "-saveas", Path.Combine(folder, name + ".jpg") });
+        new ConsoleApplication(controller, cmdLine, profiles).Run(cmdLine.Parameters);
+        Assert.Equal(new[] { "BackgroundCorrection changed " + name, "Voice changed " + name }, told);
+        return new Bitmap(Path.Combine(folder, name + ".jpg"));
+      };
+      Directory.CreateDirectory(folder);
+      using (var on = capture("on"))
+      {
+        Assert.True(correction.Enabled);
+        using (var off = capture("off"))
+          Assert.True(on.GetPixel(3, 3).GetBrightness() > off.GetPixel(3, 3).GetBrightness() + 0.05);
+      }
+      Assert.False(correction.Enabled);
+
+      told.Clear();
+      Mars.inPhoto.Voice.Properties.Settings.Default.ControlSwitch = 1;
+      correction.Mode = 1;
+      Assert.Equal(new[] { "BackgroundCorrection modified", "Voice modified" }, told);
     }
   }
 }

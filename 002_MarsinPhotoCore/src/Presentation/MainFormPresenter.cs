@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Mars.Common;
 using Mars.Common.Logging;
+using Mars.Common.Profiles;
 using Mars.inPhoto.Core.Messaging;
 using Mars.inPhoto.Core.Processing;
 using Mars.inPhoto.Core.Services;
@@ -20,6 +22,7 @@ namespace Mars.inPhoto.Core.Presentation
 		private readonly ApplicationController controller;
 		private readonly StatusService status;
 		private readonly IInphotoMessenger messenger;
+		private readonly ProfileManager profiles;
 		private readonly ICaptureDestination file;
 		private readonly ICaptureDestination clipboard;
 		private readonly ICaptureDestination twain;
@@ -27,11 +30,12 @@ namespace Mars.inPhoto.Core.Presentation
 		private int capturing;
 
 		public MainFormPresenter(ApplicationController controller, StatusService status, IInphotoMessenger messenger,
-			ICaptureDestination file, ICaptureDestination clipboard, ICaptureDestination twain)
+			ProfileManager profiles, ICaptureDestination file, ICaptureDestination clipboard, ICaptureDestination twain)
 		{
 			this.controller = controller;
 			this.status = status;
 			this.messenger = messenger;
+			this.profiles = profiles;
 			this.file = file;
 			this.clipboard = clipboard;
 			this.twain = twain;
@@ -44,6 +48,8 @@ namespace Mars.inPhoto.Core.Presentation
 			form.FormClosed += (s, e) =>
 			{
 				controller.Stop();
+				if (profiles.Current != null)
+					profiles.Save(profiles.Current);
 				AppSettings.Default.Save();
 			};
 			controller.NextPreviewFrame.Subscribe(frame => form.Post(() => form.ShowFrame(frame)));
@@ -57,13 +63,23 @@ namespace Mars.inPhoto.Core.Presentation
 			form.RotateRightClicked += (s, e) => controller.RotateRight();
 			form.RotationResetClicked += (s, e) => controller.RotationReset();
 
-			messenger.CommandLineReceived += (s, e) => form.Post(() =>
+			messenger.CommandLineReceived += (s, e) =>
 			{
-				if (e.Data.Shutdown)
-					form.Close();
-				else if (e.Data.Activate)
-					form.Activate();
-			});
+				// Loaded at once: the program's own command line comes before the window has a handle.
+				if (!e.Data.Profile.IsNullOrEmpty())
+				{
+					profiles.Load(e.Data.Profile);
+					AppSettings.Default.Profile = e.Data.Profile;
+					controller.ApplyBackgroundProcessingSettings();
+				}
+				form.Post(() =>
+				{
+					if (e.Data.Shutdown)
+						form.Close();
+					else if (e.Data.Activate)
+						form.Activate();
+				});
+			};
 			messenger.LogMessageReceived += (s, e) => Log.Info("Message from another instance: " + e.Data);
 
 			var listener = InPhotoCommandListener.Instance;
