@@ -177,6 +177,8 @@ namespace MarsinPhoto.Tests
         Until(() => form.IsDisposed);
         Assert.False(controller.IsCameraConnected);
         Assert.True(File.Exists(Path.Combine(AppInfo.UserDataDir, "Profiles", "window.xml")));
+        Settings.Default.Reload();
+        Assert.Equal("IDImageProcessing", Settings.Default.ImageProcessingType);
       }
       finally
       {
@@ -283,6 +285,7 @@ namespace MarsinPhoto.Tests
       Mars.inPhoto.Voice.Properties.Settings.Default.ControlSwitch = 1;
       correction.Mode = 1;
       Assert.Equal(new[] { "BackgroundCorrection modified", "Voice modified" }, told);
+      correction.Mode = 0;
     }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Threading;
 using Mars.Common;
@@ -50,6 +51,9 @@ namespace Mars.inPhoto.Core.Presentation
 				controller.Stop();
 				if (profiles.Current != null)
 					profiles.Save(profiles.Current);
+				// Mono stores a setting never set as empty, which a string setting then reads back.
+				foreach (SettingsProperty property in AppSettings.Default.Properties)
+					AppSettings.Default[property.Name] = AppSettings.Default[property.Name];
 				AppSettings.Default.Save();
 			};
 			controller.NextPreviewFrame.Subscribe(frame => form.Post(() => form.ShowFrame(frame)));
