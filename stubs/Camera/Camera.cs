@@ -58,11 +58,17 @@ namespace CameraSdk
             {
                 if (timer == null)
                     return;
-                current = pictures.Length > 0 ? new Bitmap(pictures[frameNumber % pictures.Length]) : TestPicture(frameNumber);
-                frameNumber++;
+                Shoot();
                 frame = new Bitmap(current);
             }
             LiveFrame?.Invoke(frame);
+        }
+
+        private void Shoot()
+        {
+            current?.Dispose();
+            current = pictures.Length > 0 ? new Bitmap(pictures[frameNumber % pictures.Length]) : TestPicture(frameNumber);
+            frameNumber++;
         }
 
         private static Bitmap TestPicture(int number)
@@ -79,14 +85,14 @@ namespace CameraSdk
         }
 
         /// <summary>
-        /// Writes the current full-size frame to the file as JPEG.
+        /// Writes the current full-size frame to the file as JPEG; before the first live frame, a new one.
         /// </summary>
         public void TakePicture(string fileName)
         {
             lock (sync)
             {
                 if (current == null)
-                    throw new InvalidOperationException("The camera shows no picture yet");
+                    Shoot();
                 current.Save(fileName, ImageFormat.Jpeg);
             }
             Console.WriteLine("[camera] picture taken: " + fileName);
