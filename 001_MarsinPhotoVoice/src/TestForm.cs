@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Mars.Common.Tools;
+using Mars.inPhoto.Voice.Properties;
 
 namespace Mars.inPhoto.Voice
 {
@@ -22,6 +23,8 @@ namespace Mars.inPhoto.Voice
             var execute = new Button { Name = "execute", Text = "Execute" };
             var reset = new Button { Name = "reset", Text = "Reset" };
             enabled.CheckedChanged += (s, e) => Informant.Enabled = enabled.Checked;
+            // Kept in the voice settings, which the informant reads when inPhoto starts.
+            new SettingsBinder(Settings.Default).AddBinging(enabled, "Checked", "VoiceInformantEnabled");
             execute.Click += (s, e) => Informant.Instance.Execute();
             reset.Click += (s, e) => Informant.Instance.Reset();
             informant.Controls.AddRange(new Control[] { enabled, execute, reset });

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Speech.Recognition;
 using System.Threading;
 using System.Windows.Forms;
@@ -157,25 +158,44 @@ namespace MarsinPhoto.Tests
       Assert.True(reset);
     }
 
+    [DllImport("libc")]
+    private static extern int dup(int fd);
+
+    [DllImport("libc")]
+    private static extern int dup2(int fd, int fd2);
+
     [Fact]
-    public void TheLinkOpensTheSpeechControlPanel()
+    public void TheLinkOpensTheSpeechControlPanelAndTheInformantBoxIsKept()
     {
-      var bin = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "control-recorder")).FullName;
-      var record = Path.Combine(bin, "asked");
-      File.Delete(record);
-      File.WriteAllText(Path.Combine(bin, "control"), "#!/bin/sh\necho \"$@\" > " + record + "\n");
-      System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "control")).WaitForExit();
+      // The committed control panel stand-in, first on the path; what it prints goes to a file.
+      var bin = Path.Combine(Path.GetDirectoryName(TestSupport.DataDir), "stubs", "bin");
       Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+      var record = Path.GetTempFileName();
       Store(false, 0, 0);
       NewListener();
       using (var form = Open())
       {
         var link = Find<LinkLabel>(form, "linkOpenCpl");
-        typeof(LinkLabel).GetMethod("OnLinkClicked", Hidden).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+        var stdout = dup(1);
+        using (var output = File.OpenWrite(record))
+        {
+          dup2((int)output.SafeFileHandle.DangerousGetHandle(), 1);
+          try
+          {
+            typeof(LinkLabel).GetMethod("OnLinkClicked", Hidden).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+          }
+          finally
+          {
+            dup2(stdout, 1);
+          }
+        }
+        Find<CheckBox>(form, "informantEnabled").Checked = true;
       }
-      for (var i = 0; i < 50 && !File.Exists(record); i++)
+      for (var i = 0; i < 50 && new FileInfo(record).Length == 0; i++)
         Thread.Sleep(100);
-      Assert.Equal("speech", File.ReadAllText(record).Trim());
+      Assert.Equal("[control] open panel: speech", File.ReadAllText(record).Trim());
+      Settings.Default.Reload();
+      Assert.True(Settings.Default.VoiceInformantEnabled);
     }
 
     [Fact]
