@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Mars.Common.Logging;
@@ -10,6 +11,7 @@ namespace ImageProcessorModule
     /// Replaces a green or blue screen with a solid color or image; caches the output bitmap and
     /// background between calls.
     /// </summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class ChromaKey : IDisposable
     {
         public enum ChromaBackground

@@ -31,9 +31,10 @@ namespace ImageProcessorModule
                 try
                 {
                     int l, t, r, b;
+                    // dlib's right and bottom are the last pixels inside the face.
                     return DlibFaceDetectLib.find_face(faceDetector, data, data.Length, out l, out t, out r, out b) == 0
                         ? Rectangle.Empty
-                        : new Rectangle(l, t, r - l, b - t);
+                        : new Rectangle(l, t, r - l + 1, b - t + 1);
                 }
                 catch (SEHException)
                 {

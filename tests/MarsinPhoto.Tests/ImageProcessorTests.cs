@@ -31,7 +31,8 @@ namespace MarsinPhoto.Tests
       var service = new IDImageProcessorService();
       var result = service.DetectFace(TestSupport.Astronaut());
       Assert.Equal(FaceDetectionState.Found, result.State);
-      Assert.True(result.Face.IntersectsWith(new Rectangle(179, 83, 87, 87)) && result.Face.Width > 60, result.Face.ToString());
+      // dlib's box is (179,83)-(266,170), both corners inside the face.
+      Assert.Equal(new Rectangle(179, 83, 88, 88), result.Face);
       Assert.True(IsThreeToFour(result.Crop.Size) && new Rectangle(0, 0, 512, 512).Contains(result.Crop), result.Crop.ToString());
       Assert.True(result.Crop.Contains(result.Face));
 
@@ -111,6 +112,69 @@ namespace MarsinPhoto.Tests
       Settings.Default.WidthRatio = 1;
       service.ResetSettings();
       Assert.Equal(new object[] { 3m, 4m, 50, 40, 40 }, new object[] { Settings.Default.WidthRatio, Settings.Default.HeightRatio, Settings.Default.HorizontalOffsetV2, Settings.Default.VerticalOffsetV2, Settings.Default.ZoomV2 });
+    }
+
+    private static GridItem Item(GridItem item, string label)
+    {
+      return item.Label == label ? item : item.GridItems.Cast<GridItem>().Select(i => Item(i, label)).FirstOrDefault(i => i != null);
+    }
+
+    /// <summary>
+    /// Sets a value in the dialog's property grid as an edit there does.
+    /// </summary>
+    private static void Edit(Form dialog, string label, object value)
+    {
+      var root = ((PropertyGrid)dialog.Controls.Find("properties", true)[0]).SelectedGridItem;
+      while (root.Parent != null)
+        root = root.Parent;
+      var args = new[] { value, null };
+      Assert.True((bool)Item(root, label).GetType().GetMethod("SetValue").Invoke(Item(root, label), args), (string)args[1]);
+    }
+
+    private static Bitmap Preview(Form dialog) => (Bitmap)((PictureBox)dialog.Controls.Find("preview", true)[0]).Image;
+
+    [Fact]
+    public void TheDialogEditsTheChromaKeyShowsItAndKeepsItOnOk()
+    {
+      var processor = new ImageProcessor(BackgroundCorrectionTests.Picture(Color.FromArgb(0, 255, 0), Color.FromArgb(200, 30, 30), 200), new IDImageProcessing());
+      var corners = new Color[2];
+      using (TestSupport.Answer(f =>
+      {
+        corners[0] = Preview(f).GetPixel(1, 1);
+        Edit(f, "IsEnabled", true);
+        Edit(f, "Background", ChromaKey.ChromaBackground.Gray50);
+        corners[1] = Preview(f).GetPixel(1, 1);
+        TestSupport.Click(f, "okButton");
+      }))
+        processor.ProcessImage();
+      Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), corners[0].ToArgb());
+      Assert.Equal(Color.FromArgb(127, 127, 127).ToArgb(), corners[1].ToArgb());
+      Settings.Default.Reload();
+      Assert.Equal(new object[] { true, 2 }, new object[] { Settings.Default.ApplyChromakey, Settings.Default.ChromakeyBackground });
+    }
+
+    [Fact]
+    public void TheDialogTurnsASidewaysPictureUntilTheFaceIsFoundAndDrawsTheFace()
+    {
+      Settings.Default.ShowFaceRectangle = true;
+      Settings.Default.ShowFaceCenter = true;
+      var sideways = TestSupport.Astronaut();
+      sideways.RotateFlip(RotateFlipType.Rotate90FlipNone);
+      var processor = new ImageProcessor(sideways, new IDImageProcessing());
+      Assert.True(processor.NotFound);
+      Bitmap shown = null;
+      using (TestSupport.Answer(f =>
+      {
+        TestSupport.Click(f, "rotateLeftButton");
+        shown = new Bitmap(Preview(f));
+        TestSupport.Click(f, "cancelButton");
+      }))
+        processor.ProcessImage();
+      Assert.False(processor.NotFound);
+      var face = processor.FaceRectangle;
+      face.Offset(-processor.CropRectangle.X, -processor.CropRectangle.Y);
+      Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(face.X, face.Y + 10).ToArgb());
+      Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(face.X + face.Width / 2 + 4, face.Y + face.Height / 2).ToArgb());
     }
 
     [Fact]
