@@ -31,6 +31,8 @@ namespace BackgroundCorrection
       Empty = new CorrectionPreset(new CorrectionPresets.PresetData(), "Empty", "Empty");
       presets = new List<CorrectionPreset>();
       Initialize();
+      // A loaded profile brings its own stored presets.
+      BackgroundCorrectionAppSettings.ProfileChanged += (s, e) => Initialize();
     }
 
     public static void Initialize()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -156,18 +157,45 @@ namespace MarsinPhoto.Tests
       {
         form.Show();
         var preview = (PictureBox)form.Controls.Find("preview", true)[0];
-        Until(() => preview.Image != null && ((StatusStrip)form.Controls.OfType<StatusStrip>().Single()).Items[0].Text.StartsWith("Connected to"));
+        Func<string> statusLine = () => form.Controls.OfType<StatusStrip>().Single().Items[0].Text;
+        Until(() => preview.Image != null && statusLine().StartsWith("Connected to"));
 
         ((Button)form.Controls.Find("rotateRight", true)[0]).PerformClick();
         Assert.Equal(90, Settings.Default.Rotation);
         ((Button)form.Controls.Find("rotationReset", true)[0]).PerformClick();
         Assert.Equal(0, Settings.Default.Rotation);
 
+        // The spacesuit's clipped white turns red while exposure control is on.
+        var exposure = (CheckBox)form.Controls.Find("exposureControl", true)[0];
+        exposure.Checked = true;
+        Until(() => ((Bitmap)preview.Image).GetPixel(404, 34).ToArgb() == Color.Red.ToArgb());
+        exposure.Checked = false;
+
+        string title = null;
+        using (TestSupport.Answer(f => { title = f.Text; TestSupport.Click(f, "cancelButton"); }))
+          ((Button)form.Controls.Find("cropSettings", true)[0]).PerformClick();
+        Assert.Equal(new IDImageProcessing().Title, title);
+        ImageProcessorModule.Properties.Settings.Default.ZoomV2 = 90;
+        ((Button)form.Controls.Find("cropSettingsReset", true)[0]).PerformClick();
+        Assert.Equal(40, ImageProcessorModule.Properties.Settings.Default.ZoomV2);
+
         ((Button)form.Controls.Find("captureToFile", true)[0]).PerformClick();
         Until(() => Directory.Exists(folder) && Directory.GetFiles(folder).Length == 1);
         Thread.Sleep(100);
         ((SpeechRecognitionEngine)typeof(CommandListener).GetField("engine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InPhotoCommandListener.Instance)).EmulateRecognize("capture");
         Until(() => Directory.GetFiles(folder).Length == 2);
+
+        // The preview holds still while the dialog is open; cancelling it shows in the status line.
+        Settings.Default.ImageProcessingMode = ImageProcessorMode.Auto;
+        var held = false;
+        using (TestSupport.Answer(f => { held = controller.StillPreviewProcessor.IsEnabled; TestSupport.Click(f, "cancelButton"); }))
+        {
+          ((Button)form.Controls.Find("captureToFile", true)[0]).PerformClick();
+          Until(() => statusLine() == "Capture cancelled");
+        }
+        Assert.True(held);
+        Assert.False(controller.StillPreviewProcessor.IsEnabled);
+        Assert.Equal(2, Directory.GetFiles(folder).Length);
 
         new InphotoMessenger(false).SendLogMessage("hello from the second instance");
         Assert.Contains("hello from the second instance", File.ReadAllText(Path.Combine(AppInfo.UserDataDir, "Logs", "MainLog.log")));
@@ -191,11 +219,12 @@ namespace MarsinPhoto.Tests
     public void TheCliSavesTheProcessedPictureAndRefusesAnExistingFile()
     {
       Directory.CreateDirectory(folder);
-      var path = Path.Combine(folder, "out.jpg");
+      var path = Path.Combine(folder, "out.png");
       Assert.Contains("Saved " + path, RunCli("-saveas " + path));
       var written = File.ReadAllBytes(path);
       using (var saved = new Bitmap(path))
       {
+        Assert.Equal(ImageFormat.Png, saved.RawFormat);
         Assert.True(saved.Width < 512);
         Assert.Contains(Enumerable.Range(0, saved.Width), x => saved.GetPixel(x, saved.Height / 2).R > saved.GetPixel(x, saved.Height / 2).G + 60);
       }
@@ -211,12 +240,15 @@ namespace MarsinPhoto.Tests
       var log = Path.Combine(AppInfo.UserDataDir, "Logs", "MainLog.log");
       Func<int> shown = () => File.Exists(log) ? File.ReadAllLines(log).Count(line => line.Contains("Status: Connected to")) : 0;
       var before = shown();
-      var program = Start("");
+      // The window remembers the profile it was given as it closes, and the CLI then takes that one.
+      var profile = "gui-" + Guid.NewGuid().ToString("N");
+      var program = Start("-profile " + profile);
       try
       {
         Until(() => shown() > before);
         Assert.Contains("GUI was successfully closed.", RunCli(""));
         Assert.True(program.WaitForExit(20000));
+        Assert.Contains("Profile '" + profile + "' loaded", File.ReadAllText(log));
       }
       finally
       {
@@ -254,8 +286,10 @@ namespace MarsinPhoto.Tests
       VoiceModuleAppSettings.LatestProfileModified += (s, e) => note(s, "modified");
       var profiles = new ProfileManager(new BackgroundCorrectionAppSettings(), new VoiceModuleAppSettings());
       correction.Enabled = true;
+      correction.Presets = new CorrectionPresets { Low = new CorrectionPresets.PresetData(-9, -9) };
       profiles.Save("on");
       correction.Enabled = false;
+      correction.Presets = new CorrectionPresets();
       profiles.Save("off");
       Assert.Equal(new[] { "BackgroundCorrection saving", "Voice saving", "BackgroundCorrection updated on", "Voice updated on",
         "BackgroundCorrection saving", "Voice saving", "BackgroundCorrection updated off", "Voice updated off" }, told);
@@ -276,10 +310,12 @@ namespace MarsinPhoto.Tests
       using (var on = capture("on"))
       {
         Assert.True(correction.Enabled);
+        Assert.Equal(-9, CorrectionPreset.FindByName("Low").NormalizationGain);
         using (var off = capture("off"))
           Assert.True(on.GetPixel(3, 3).GetBrightness() > off.GetPixel(3, 3).GetBrightness() + 0.05);
       }
       Assert.False(correction.Enabled);
+      Assert.Equal(-3, CorrectionPreset.FindByName("Low").NormalizationGain);
 
       told.Clear();
       Mars.inPhoto.Voice.Properties.Settings.Default.ControlSwitch = 1;

@@ -85,6 +85,8 @@ namespace Mars.inPhoto.Core.Bootstrap
 			GuardantCheck.Handle();
 			AppInfo.SerialNumber = (ProtectionStatus.DemoMode ? "DEMO " : "") + "Guardant Key Used";
 			Report(ProtectionStatus.DemoMode ? "Application copy is unregistered." : "Application copy is activated.");
+			// A window closed meanwhile has saved the profile it had.
+			Settings.Default.Reload();
 			if (cmdLine.Parameters.Profile.IsNullOrEmpty())
 				cmdLine.Parameters.Profile = Settings.Default.Profile;
 			return true;

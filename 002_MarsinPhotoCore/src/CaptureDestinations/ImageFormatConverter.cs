@@ -1,3 +1,4 @@
+using System;
 using System.Drawing.Imaging;
 using System.Linq;
 
@@ -36,6 +37,14 @@ namespace Mars.inPhoto.Core.CaptureDestinations
 		public static FormatInfo GetFormatInfo(ImageFormat format)
 		{
 			return formats.FirstOrDefault(f => f.ImageFormat.Guid == format.Guid);
+		}
+
+		/// <summary>
+		/// The format of a file extension such as ".png"; null for one not listed.
+		/// </summary>
+		public static FormatInfo GetFormatInfo(string extension)
+		{
+			return formats.FirstOrDefault(f => string.Equals(f.Extension, extension, StringComparison.OrdinalIgnoreCase));
 		}
 	}
 }

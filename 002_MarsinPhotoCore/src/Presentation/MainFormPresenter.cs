@@ -7,6 +7,7 @@ using Mars.Common.Logging;
 using Mars.Common.Profiles;
 using Mars.inPhoto.Core.Messaging;
 using Mars.inPhoto.Core.Processing;
+using Mars.inPhoto.Core.Properties;
 using Mars.inPhoto.Core.Services;
 using Mars.inPhoto.Core.UI;
 using Mars.inPhoto.Voice;
@@ -66,6 +67,17 @@ namespace Mars.inPhoto.Core.Presentation
 			form.RotateLeftClicked += (s, e) => controller.RotateLeft();
 			form.RotateRightClicked += (s, e) => controller.RotateRight();
 			form.RotationResetClicked += (s, e) => controller.RotationReset();
+			form.ExposureControlChanged += (s, e) => controller.EnableExposureControl(e.Data);
+			form.CropSettingsClicked += (s, e) => controller.ImageProcessorFactory().Configure();
+			form.CropSettingsResetClicked += (s, e) => controller.ImageProcessorFactory().ResetSettings();
+			// The preview holds still from a capture request until the capture is done.
+			controller.ImageCaptureRequested.Subscribe(_ => controller.Pause());
+			controller.CaptureCompleted.Subscribe(result =>
+			{
+				controller.Resume();
+				if (!result.Success)
+					status.Update(() => Resources.Status_CaptureCancelled);
+			});
 
 			messenger.CommandLineReceived += (s, e) =>
 			{
@@ -111,6 +123,8 @@ namespace Mars.inPhoto.Core.Presentation
 				catch (Exception ex)
 				{
 					Log.ErrorFormat("Capture failed: {0}", ex);
+					controller.Resume();
+					status.Update(() => Resources.Status_CaptureFailed + " " + ex.Message);
 				}
 				finally
 				{

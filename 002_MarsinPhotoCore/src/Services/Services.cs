@@ -10,6 +10,7 @@ using Mars.Common.Exceptions;
 using Mars.Common.Logging;
 using Mars.inPhoto.Core.Processing;
 using Mars.inPhoto.Core.Properties;
+using ImageFormatConverter = Mars.inPhoto.Core.CaptureDestinations.ImageFormatConverter;
 
 namespace Mars.inPhoto.Core.Services
 {
@@ -128,7 +129,8 @@ namespace Mars.inPhoto.Core.Services
 	}
 
 	/// <summary>
-	/// Saves a capture as JPEG under the provider's name, with the capture's EXIF items.
+	/// Saves a capture under the provider's name, in the format its extension names (else JPEG),
+	/// with the capture's EXIF items.
 	/// </summary>
 	public class ImageSaver : IImageSaver
 	{
@@ -145,7 +147,7 @@ namespace Mars.inPhoto.Core.Services
 			if (!fileNameProvider.GetFileName(out fileName))
 				return Maybe<string>.Nothing;
 			TagManager.ApplyTagsTo(context, image);
-			image.Save(fileName, ImageFormat.Jpeg);
+			image.Save(fileName, ImageFormatConverter.GetFormatInfo(Path.GetExtension(fileName))?.ImageFormat ?? ImageFormat.Jpeg);
 			Log.InfoFormat("Image saved into file '{0}'", fileName);
 			return fileName;
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Mars.Common.Tools;
 
 namespace Mars.inPhoto.Core.UI
 {
@@ -17,6 +18,9 @@ namespace Mars.inPhoto.Core.UI
 		event EventHandler RotateLeftClicked;
 		event EventHandler RotateRightClicked;
 		event EventHandler RotationResetClicked;
+		event EventHandler<EventArgs<bool>> ExposureControlChanged;
+		event EventHandler CropSettingsClicked;
+		event EventHandler CropSettingsResetClicked;
 		void ShowFrame(Bitmap frame);
 		void ShowStatus(string text);
 		void Activate();

@@ -2,12 +2,14 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Mars.Common;
+using Mars.Common.Tools;
 using Mars.inPhoto.Core.Protection;
 
 namespace Mars.inPhoto.Core.UI
 {
 	/// <summary>
-	/// The live preview, the status line and the capture, focus and rotation buttons.
+	/// The live preview, the status line and the capture, focus and rotation buttons, the exposure
+	/// control switch and the crop settings.
 	/// </summary>
 	public class MainForm : Form, IMainForm
 	{
@@ -18,7 +20,9 @@ namespace Mars.inPhoto.Core.UI
 		{
 			Text = AppInfo.ProductName + (ProtectionStatus.DemoMode ? " (demo)" : "");
 			ClientSize = new Size(800, 640);
-			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
+			var exposureControl = new CheckBox { Name = "exposureControl", Text = "Exposure control", AutoSize = true };
+			exposureControl.CheckedChanged += (s, e) => ExposureControlChanged?.Invoke(this, new EventArgs<bool> { Data = exposureControl.Checked });
+			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
 			buttons.Controls.AddRange(new Control[]
 			{
 				Button("captureToFile", "Capture to file", (s, e) => CaptureToFileClicked?.Invoke(this, e)),
@@ -27,7 +31,10 @@ namespace Mars.inPhoto.Core.UI
 				Button("updateAeAf", "AE/AF", (s, e) => UpdateAeAfClicked?.Invoke(this, e)),
 				Button("rotateLeft", "Rotate left", (s, e) => RotateLeftClicked?.Invoke(this, e)),
 				Button("rotateRight", "Rotate right", (s, e) => RotateRightClicked?.Invoke(this, e)),
-				Button("rotationReset", "Reset", (s, e) => RotationResetClicked?.Invoke(this, e))
+				Button("rotationReset", "Reset", (s, e) => RotationResetClicked?.Invoke(this, e)),
+				exposureControl,
+				Button("cropSettings", "Crop settings", (s, e) => CropSettingsClicked?.Invoke(this, e)),
+				Button("cropSettingsReset", "Reset crop", (s, e) => CropSettingsResetClicked?.Invoke(this, e))
 			});
 			var statusStrip = new StatusStrip();
 			statusStrip.Items.Add(status);
@@ -50,6 +57,9 @@ namespace Mars.inPhoto.Core.UI
 		public event EventHandler RotateLeftClicked;
 		public event EventHandler RotateRightClicked;
 		public event EventHandler RotationResetClicked;
+		public event EventHandler<EventArgs<bool>> ExposureControlChanged;
+		public event EventHandler CropSettingsClicked;
+		public event EventHandler CropSettingsResetClicked;
 
 		event EventHandler IMainForm.FormClosed
 		{
