@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reactive.Concurrency;
-using System.Windows.Forms;
 using BackgroundCorrection;
 using ImageProcessorModule;
 using Mars.Common.Messaging;
@@ -53,7 +52,8 @@ namespace Mars.inPhoto.Core
 				var names = new FileNameProvider();
 				return new MainFormPresenter(controller(), status, messenger.Value, profiles,
 					new FileCaptureDestination(() => new ImageSaver(names), messaging, tools),
-					new ClipboardCaptureDestination(new ControlScheduler((Form)mainForm.Value), messaging, tools),
+					// Captures run on the window's thread already.
+					new ClipboardCaptureDestination(Scheduler.Immediate, messaging, tools),
 					new TwainCaptureDestination(names, tools));
 			});
 			new BootstrapperOld(cmdLine, messenger, appInfo, new Lazy<SingleInstance>(() => new SingleInstance()), presenter, mainForm).Run();

@@ -150,7 +150,7 @@ namespace MarsinPhoto.Tests
       var tools = new ExternalToolsService();
       new MainFormPresenter(controller, status, messenger, new ProfileManager(),
         new FileCaptureDestination(() => new ImageSaver(new FileNameProvider()), new MessagingService(), tools),
-        new ClipboardCaptureDestination(new ControlScheduler(form), new MessagingService(), tools),
+        new ClipboardCaptureDestination(Scheduler.Immediate, new MessagingService(), tools),
         new TwainCaptureDestination(new FileNameProvider(), tools)).SetMainForm(form);
       messenger.Start();
       try

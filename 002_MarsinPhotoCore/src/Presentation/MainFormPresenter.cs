@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.Linq;
-using System.Threading;
 using Mars.Common;
 using Mars.Common.Logging;
 using Mars.Common.Profiles;
@@ -17,7 +16,7 @@ namespace Mars.inPhoto.Core.Presentation
 {
 	/// <summary>
 	/// Joins the main window to the controller, the status service, the other instances and the
-	/// voice commands. Captures run on their own thread, so the window keeps showing the preview.
+	/// voice commands.
 	/// </summary>
 	public class MainFormPresenter : IMainFormPresenter
 	{
@@ -29,7 +28,7 @@ namespace Mars.inPhoto.Core.Presentation
 		private readonly ICaptureDestination clipboard;
 		private readonly ICaptureDestination twain;
 		private IMainForm form;
-		private int capturing;
+		private bool capturing;
 
 		public MainFormPresenter(ApplicationController controller, StatusService status, IInphotoMessenger messenger,
 			ProfileManager profiles, ICaptureDestination file, ICaptureDestination clipboard, ICaptureDestination twain)
@@ -99,40 +98,37 @@ namespace Mars.inPhoto.Core.Presentation
 			messenger.LogMessageReceived += (s, e) => Log.Info("Message from another instance: " + e.Data);
 
 			var listener = InPhotoCommandListener.Instance;
-			listener.CaptureToTwain += (s, e) => Capture(twain, true);
-			listener.CaptureToFile += (s, e) => Capture(file, true);
+			listener.CaptureToTwain += (s, e) => form.Post(() => Capture(twain, true));
+			listener.CaptureToFile += (s, e) => form.Post(() => Capture(file, true));
 			listener.UpdateAeAf += (s, e) => controller.UpdateAeAf();
 		}
 
 		/// <summary>
-		/// A voice capture first runs the spoken countdown. A capture asked for while one runs is
-		/// ignored.
+		/// Captures run on the window's thread, where Mono's windows need the dialogs they may open;
+		/// the countdown and the dialogs keep the window going. A voice capture first runs the spoken
+		/// countdown. A capture asked for while one runs is ignored.
 		/// </summary>
 		private void Capture(ICaptureDestination destination, bool countdown)
 		{
-			if (Interlocked.Exchange(ref capturing, 1) == 1)
+			if (capturing)
 				return;
-			var thread = new Thread(() =>
+			capturing = true;
+			try
 			{
-				try
-				{
-					if (countdown)
-						Informant.Instance.Execute();
-					controller.CaptureImage(destination);
-				}
-				catch (Exception ex)
-				{
-					Log.ErrorFormat("Capture failed: {0}", ex);
-					controller.Resume();
-					status.Update(() => Resources.Status_CaptureFailed + " " + ex.Message);
-				}
-				finally
-				{
-					capturing = 0;
-				}
-			}) { IsBackground = true, Name = "Capture" };
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
+				if (countdown)
+					Informant.Instance.Execute();
+				controller.CaptureImage(destination);
+			}
+			catch (Exception ex)
+			{
+				Log.ErrorFormat("Capture failed: {0}", ex);
+				controller.Resume();
+				status.Update(() => Resources.Status_CaptureFailed + " " + ex.Message);
+			}
+			finally
+			{
+				capturing = false;
+			}
 		}
 	}
 }
