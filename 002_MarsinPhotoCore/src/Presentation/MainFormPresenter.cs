@@ -104,9 +104,9 @@ namespace Mars.inPhoto.Core.Presentation
 		}
 
 		/// <summary>
-		/// Captures run on the window's thread, where Mono's windows need the dialogs they may open;
-		/// the countdown and the dialogs keep the window going. A voice capture first runs the spoken
-		/// countdown. A capture asked for while one runs is ignored.
+		/// Captures run on the window's thread, as under Mono a dialog opened on another thread can
+		/// hang; the countdown and the dialogs keep the window's messages going. A voice capture
+		/// first runs the spoken countdown. A capture asked for while one runs is ignored.
 		/// </summary>
 		private void Capture(ICaptureDestination destination, bool countdown)
 		{
