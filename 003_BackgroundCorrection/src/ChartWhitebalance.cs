@@ -175,14 +175,18 @@ namespace BackgroundCorrection
         return;
       }
 
+      src.ROI = bounds;
+      dst.ROI = bounds;
       for (var i = 0; i < 3; i++)
         using (Matrix<byte> m = new Matrix<byte>(GetLut(i)))
+        using (var tmp = src[i])
         {
-          // The channel is a separate image and must be assigned back into src.
-          var tmp = src[i];
+          // The channel is a separate image and must be assigned into dst.
           CvInvoke.LUT(tmp, m, tmp);
-          src[i] = tmp;
+          dst[i] = tmp;
         }
+      src.ROI = Rectangle.Empty;
+      dst.ROI = Rectangle.Empty;
     }
 
     public double[] GammaCorrection(double[] value, double scale = 255)

@@ -34,13 +34,16 @@ namespace BackgroundCorrection
     {
       const int ds = WindowSize;
       double sum = 0;
+      // Size is read once, before any ROI is set, because the image reports its ROI size while one
+      // is active.
+      var size = source.Size;
       source.ROI = new Rectangle(0, 0, ds, ds);
       sum += source.GetAverage().Intensity;
-      source.ROI = new Rectangle(source.Width - ds, 0, ds, ds);
+      source.ROI = new Rectangle(size.Width - ds, 0, ds, ds);
       sum += source.GetAverage().Intensity;
-      source.ROI = new Rectangle(0, source.Height - ds, ds, ds);
+      source.ROI = new Rectangle(0, size.Height - ds, ds, ds);
       sum += source.GetAverage().Intensity;
-      source.ROI = new Rectangle(source.Width - ds, source.Height - ds, ds, ds);
+      source.ROI = new Rectangle(size.Width - ds, size.Height - ds, ds, ds);
       sum += source.GetAverage().Intensity;
       // The source image belongs to the caller, so the ROI is cleared before returning.
       source.ROI = Rectangle.Empty;

@@ -2,6 +2,8 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using BackgroundCorrection;
+using Emgu.CV;
+using Emgu.CV.Structure;
 using Mars.Common;
 using Xunit;
 
@@ -43,6 +45,17 @@ namespace MarsinPhoto.Tests
       corrector.Whitebalance(-3);
       var white = Corner(corrector.Bitmap);
       Assert.True(white.R > 250 && white.G > 250 && white.B > 250, white.ToString());
+
+      // Rendering into another image writes the balanced pixels inside the bounds into it and
+      // leaves the source as it was.
+      var source = new Image<Bgr, byte>(Picture(Color.FromArgb(240, 220, 190), Color.FromArgb(20, 30, 40)));
+      var balance = new ChartWhitebalance();
+      balance.Calculate(source, -3);
+      var destination = new Image<Bgr, byte>(new Size(60, 60));
+      balance.Render(destination, source, new Rectangle(0, 0, 30, 60));
+      Assert.True(Corner(destination.Bitmap).B > 250, Corner(destination.Bitmap).ToString());
+      Assert.Equal(0, destination.Bitmap.GetPixel(45, 1).B);
+      Assert.Equal(190, Corner(source.Bitmap).B);
     }
 
     [Fact]
@@ -58,6 +71,17 @@ namespace MarsinPhoto.Tests
       corrector.Bitmap = Picture(Color.FromArgb(200, 200, 200), Color.FromArgb(100, 100, 100));
       corrector.NormalizeBySidesAvg(-4);
       Assert.InRange(Centre(corrector.Bitmap).R, 128, 132);
+
+      // Each corner counts: 10, 20, 30 and 40 average to 25.
+      var corners = new Bitmap(20, 20);
+      using (var g = Graphics.FromImage(corners))
+      {
+        g.Clear(Color.Gray);
+        foreach (var (x, y, v) in new[] { (0, 0, 10), (15, 0, 20), (0, 15, 30), (15, 15, 40) })
+          using (var brush = new SolidBrush(Color.FromArgb(v, v, v)))
+            g.FillRectangle(brush, x, y, 5, 5);
+      }
+      Assert.Equal(25, Normalization.CalculateAvgLightnessByCorners(new Image<Bgr, byte>(corners).Convert<Gray, byte>()), 1);
 
       // Gamma 1.38 maps a lightness of 128 to 98.
       corrector.Bitmap = Picture(Color.FromArgb(128, 128, 128), Color.FromArgb(128, 128, 128));
