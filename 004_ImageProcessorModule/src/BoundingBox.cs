@@ -75,9 +75,11 @@ namespace ImageProcessorModule
                         (int)Math.Round(maxRect.Height/scaleFactor));
                 }
             
-                // When no resize happened resizedImg is the caller's image, so this disposes the
-                // caller's object too.
-                resizedImg.Dispose();
+                // When no resize happened resizedImg is the caller's image, which stays the caller's.
+                if (resizedImg != image)
+                {
+                    resizedImg.Dispose();
+                }
                 blurImage.Dispose();
                 cannyImage.Dispose();
                 dilatedImage.Dispose();

@@ -114,6 +114,7 @@ namespace ImageProcessorModule
         {
             if (procImageCache == null || procImageCache.Width != image.Width || procImageCache.Height != image.Height)
             {
+                procImageCache?.Dispose();
                 procImageCache = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
             }
             Bitmap result = procImageCache;
@@ -180,6 +181,7 @@ namespace ImageProcessorModule
             lastBackground = Background;
             lastCustomColor = CustomColor;
             lastCustomImage = CustomImage;
+            backgroundImage?.Dispose();
 
             var resultImage = new Bitmap(image.Width, image.Height);
             Color color = System.Drawing.Color.White;
@@ -206,6 +208,7 @@ namespace ImageProcessorModule
                         // A loaded custom image keeps its own size and is drawn unscaled at the
                         // top-left corner.
                         backgroundImage = (Bitmap) Image.FromFile(CustomImage);
+                        resultImage.Dispose();
                     }
                     catch (Exception e)
                     {

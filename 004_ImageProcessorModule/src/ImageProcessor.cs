@@ -71,11 +71,12 @@ namespace ImageProcessorModule
         private void Initialize(Bitmap image)
         {
             ResetImages();
+            Bitmap fixedImage = null;
             // Anything that is not already 24bpp is redrawn onto white, so transparent areas come
             // out white and the Bgr image gets the layout it expects.
             if (image.PixelFormat != PixelFormat.Format24bppRgb) // Convert other formats to 24bpp on a white background
             {
-                var fixedImage = new Bitmap(
+                fixedImage = new Bitmap(
                     image.Width,
                     image.Height,
                      PixelFormat.Format24bppRgb);
@@ -114,6 +115,7 @@ namespace ImageProcessorModule
                 faceRectangle = TranslateRectangle(searchImage.Size, image.Size, faceRectangle);
             }
             searchImage.Dispose();
+            fixedImage?.Dispose();
             // The preview shares the full image object, so ResetImages disposes the same image
             // through both fields.
             previewImage = realImage;
@@ -369,7 +371,8 @@ namespace ImageProcessorModule
                         resMWB = Worker.ApplyTask(img.Bitmap, magicWandTask);
                         waitDialog.Invoke(new MethodInvoker(() => waitDialog.Close()));
                     });
-                    thread.Start();
+                    // The worker starts once the dialog is up, so that it has a handle to Invoke on.
+                    waitDialog.Shown += (s, e) => thread.Start();
 
                     waitDialog.ShowDialog();
                     thread.Join();
@@ -379,7 +382,9 @@ namespace ImageProcessorModule
                     resMWB = Worker.ApplyTask(img.Bitmap, magicWandTask);
                 }
                 
+                img.Dispose();
                 img = new Image<Bgr, byte>(resMWB);
+                resMWB.Dispose();
             }
             img = ApplyResizing(img, preview);
             DrawRoundCorner(img);
@@ -445,10 +450,14 @@ namespace ImageProcessorModule
                         sideVal = img.Bitmap.Height/4f;
                     }
                     int round = (int) (sideVal*percVal);
-                    GraphicsPath path = CreateRoundRect(0, 0, width, height, round);
-                    g.FillRectangle(new SolidBrush(RoundedCornerBackground), 0, 0, width, height);
-                    g.Clip = new Region(path);
-                    g.DrawImage(pict, 0, 0);
+                    using (GraphicsPath path = CreateRoundRect(0, 0, width, height, round))
+                    using (var background = new SolidBrush(RoundedCornerBackground))
+                    using (var clip = new Region(path))
+                    {
+                        g.FillRectangle(background, 0, 0, width, height);
+                        g.Clip = clip;
+                        g.DrawImage(pict, 0, 0);
+                    }
                 }
             }
         }
@@ -467,7 +476,11 @@ namespace ImageProcessorModule
 
         private Image<Bgr, byte> ApplyChromkey(Image<Bgr, byte> image)
         {
-            return new Image<Bgr, byte>(ChromaKey.ProcessImage(image.Bitmap));
+            // The input image is disposed and the caller receives the new one.
+            using (image)
+            {
+                return new Image<Bgr, byte>(ChromaKey.ProcessImage(image.Bitmap));
+            }
         }
 
         /// <summary>
@@ -745,7 +758,8 @@ namespace ImageProcessorModule
                         MagicWandForm.Threshold = (int) MagicWandThreshold;
                         MagicWandForm.BrushSize = MagicWandBrushSize;
                         MagicWandForm.LogDir = AppInfo.UserDataDir;
-                        using (MagicWandForm mwForm = new MagicWandForm(ProcessedImage.Bitmap, null))
+                        using (var processed = ProcessedImage)
+                        using (MagicWandForm mwForm = new MagicWandForm(processed.Bitmap, null))
                         {
                             if (!Properties.Settings.Default.MagicWandWindowLocation.IsEmpty)
                             {

@@ -244,6 +244,18 @@ namespace MarsinPhoto.Tests
         Assert.True(image.GetPixel(image.Width / 2, image.Height - 1).B > 240 && image.GetPixel(image.Width / 2, image.Height - 1).R < 15);
         Assert.Equal(50, image.GetPixel(image.Width / 2, image.Height / 2).R);
       }
+
+      // A picture 2000 wide replays the wand behind a wait dialog; on a thin strip the replay is
+      // done before the dialog is up.
+      var wide = new Bitmap(2000, 2);
+      using (var g = Graphics.FromImage(wide))
+        g.Clear(Color.FromArgb(200, 200, 200));
+      Settings.Default.ApplyCropSettings = false;
+      using (var processor = new ImageProcessor(wide, new IDImageProcessing()))
+      {
+        typeof(ImageProcessor).GetField("magicWandTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(processor, task);
+        Assert.Equal(Color.White.ToArgb(), processor.ProcessedImage.Bitmap.GetPixel(1000, 0).ToArgb());
+      }
     }
   }
 }
