@@ -44,6 +44,7 @@ namespace Mars.inPhoto.Voice
             InitControls();
             BindToSettings();
             CheckSupported();
+            base.OnLoad(e);
         }
 
         private void InitListener()
