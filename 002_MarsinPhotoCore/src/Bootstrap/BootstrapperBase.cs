@@ -58,10 +58,10 @@ namespace Mars.inPhoto.Core.Bootstrap
 				return;
 			}
 			InitGui();
-			// InitGui registers its cleanup before IPC starts, but a false return here skips
-			// Cleanup, leaving registered disposables undisposed.
+			// InitGui registers its cleanup before IPC starts, so a false return here cleans up too.
 			if (!StartIpc())
 			{
+				Cleanup();
 				return;
 			}
 			StartTwainMessenger();
