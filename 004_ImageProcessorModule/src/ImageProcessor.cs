@@ -476,10 +476,11 @@ namespace ImageProcessorModule
 
         private Image<Bgr, byte> ApplyChromkey(Image<Bgr, byte> image)
         {
-            // The input image is disposed and the caller receives the new one.
+            // The input image and the keyed bitmap are disposed and the caller receives the new one.
             using (image)
+            using (var keyed = ChromaKey.ProcessImage(image.Bitmap))
             {
-                return new Image<Bgr, byte>(ChromaKey.ProcessImage(image.Bitmap));
+                return new Image<Bgr, byte>(keyed);
             }
         }
 
