@@ -142,7 +142,7 @@ namespace Mars.inPhoto.Core
 				// activation.
 				SendCommandsToRunningInstance(false);
 
-				Application.Run((Form)(object)mainForm.Value);
+				Application.Run((Form)mainForm.Value);
 			}
 			catch (Exception fatal)
 			{

@@ -73,10 +73,7 @@ namespace Mars.inPhoto.Core.CaptureDestinations
 		/// </summary>
 		internal static string GetResultedFileName(string file)
 		{
-			var part1 = Path.GetFileNameWithoutExtension(file);
-			var part2 = "-resulted.bmp";
-			var name = part1 + part2;
-			return Path.Combine(Path.GetDirectoryName(file), name);
+			return Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + "-resulted.bmp");
 		}
 	}
 }
