@@ -9,7 +9,7 @@ namespace BackgroundCorrection
     /// provider.
     /// </summary>
     public BackgroundCorrectionSettingsProvider()
-      : base("BackgroundCorrection")
+      : base(BackgroundCorrectionAppSettings.BackgroundCorrectionModuleId)
     {
     }
   }
