@@ -7,7 +7,7 @@ using System.Linq;
 namespace BackgroundCorrection
 {
   /// <summary>
-  /// Provides ability to whitebalce image.
+  /// Provides ability to white balance an image.
   /// </summary>
   internal class ChartWhitebalance
   {
@@ -65,12 +65,11 @@ namespace BackgroundCorrection
         var blackness = black.Red + black.Green + black.Blue;
         for (int y = top; y <= bottom; y += 3)
         {
-          var sbounds = bounds.Left;
-          var rbounds = bounds.Right - 5 - 1;
-          for (int x = sbounds; x <= rbounds; x += 3)
+          var left = bounds.Left;
+          var right = bounds.Right - 5 - 1;
+          for (int x = left; x <= right; x += 3)
           {
-            var rr = new Rectangle(x, y, 5, 5);
-            source.ROI = rr;
+            source.ROI = new Rectangle(x, y, 5, 5);
             var current = source.GetAverage();
             var currentness = current.Red + current.Green + current.Blue;
             if (currentness + tolerance > whiteness)

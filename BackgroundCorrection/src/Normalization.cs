@@ -123,25 +123,25 @@ namespace BackgroundCorrection
     public static double CalculateAvgLightnessBySides(Image<Gray, byte> source)
     {
       const int dSide = WindowSize;
-      double minLightness = 0;
+      double sum = 0;
       // Size is read once, before any ROI is set, because the image reports its ROI size while one
       // is active.
       var size = source.Size;
       // top side
       source.ROI = new Rectangle(0, 0, size.Width, dSide);
-      minLightness += source.GetAverage().Intensity;
+      sum += source.GetAverage().Intensity;
       // right side
       source.ROI = new Rectangle(size.Width - dSide, 0, dSide, size.Height);
-      minLightness += source.GetAverage().Intensity;
+      sum += source.GetAverage().Intensity;
       // bottom side
       source.ROI = new Rectangle(0, size.Height - dSide, size.Width, dSide);
-      minLightness += source.GetAverage().Intensity;
+      sum += source.GetAverage().Intensity;
       // left side
       source.ROI = new Rectangle(0, 0, dSide, size.Height);
-      minLightness += source.GetAverage().Intensity;
+      sum += source.GetAverage().Intensity;
       // result
       source.ROI = Rectangle.Empty;
-      return minLightness / 4;
+      return sum / 4;
     }
   }
 }
