@@ -343,10 +343,10 @@ namespace ImageProcessorModule
             }
             ApplyGrayscale(img);
             img = ApplyChromkey(img);
-            Bitmap resMWB;
+            Bitmap magicWandBitmap;
             if (magicWandTask != null)
             {
-                resMWB = null;
+                magicWandBitmap = null;
                 
                 // Large images run the magic wand task on a worker thread while a modal wait
                 // dialog keeps the UI responsive. The worker closes the dialog through Invoke, and
@@ -368,7 +368,7 @@ namespace ImageProcessorModule
 
                     var thread = new Thread(() =>
                     {
-                        resMWB = Worker.ApplyTask(img.Bitmap, magicWandTask);
+                        magicWandBitmap = Worker.ApplyTask(img.Bitmap, magicWandTask);
                         waitDialog.Invoke(new MethodInvoker(() => waitDialog.Close()));
                     });
                     // The worker starts once the dialog is up, so that it has a handle to Invoke on.
@@ -379,12 +379,12 @@ namespace ImageProcessorModule
                 }
                 else
                 {
-                    resMWB = Worker.ApplyTask(img.Bitmap, magicWandTask);
+                    magicWandBitmap = Worker.ApplyTask(img.Bitmap, magicWandTask);
                 }
                 
                 img.Dispose();
-                img = new Image<Bgr, byte>(resMWB);
-                resMWB.Dispose();
+                img = new Image<Bgr, byte>(magicWandBitmap);
+                magicWandBitmap.Dispose();
             }
             img = ApplyResizing(img, preview);
             DrawRoundCorner(img);
@@ -497,17 +497,17 @@ namespace ImageProcessorModule
             int left = x + radius;
             int top = y + radius;
             int diameter = radius*2;
-            int innerDiameter = rightEdge - diameter;
-            int innerHeightDiameter = bottomEdge - diameter;
+            int rightArcX = rightEdge - diameter;
+            int bottomArcY = bottomEdge - diameter;
             GraphicsPath gp = new GraphicsPath();
             gp.StartFigure();
             gp.AddArc(x, y, diameter, diameter, 180f, 90f);
             gp.AddLine(left, y, right, y);
-            gp.AddArc(innerDiameter, y, diameter, diameter, 270, 90);
+            gp.AddArc(rightArcX, y, diameter, diameter, 270, 90);
             gp.AddLine(rightEdge, top, rightEdge, bottom);
-            gp.AddArc(innerDiameter, innerHeightDiameter, diameter, diameter, 0, 90);
+            gp.AddArc(rightArcX, bottomArcY, diameter, diameter, 0, 90);
             gp.AddLine(right, bottomEdge, left, bottomEdge);
-            gp.AddArc(x, innerHeightDiameter, diameter, diameter, 90, 90);
+            gp.AddArc(x, bottomArcY, diameter, diameter, 90, 90);
             gp.AddLine(x, bottom, x, top);
             gp.CloseFigure();
             return gp;
