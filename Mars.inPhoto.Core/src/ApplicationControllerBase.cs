@@ -90,7 +90,7 @@ namespace Mars.inPhoto.Core
 			if (ProtectionStatus.DemoMode)
 			{
 				demoTextProcessor.Mode = ProcessorMode.CapturingPostProcess;
-				demoTextProcessor.Text = (string.Format(TxtRes.DemoText, AppInfo.ProductName));
+				demoTextProcessor.Text = string.Format(TxtRes.DemoText, AppInfo.ProductName);
 				worker.AddProcessor(demoTextProcessor);
 			}
 
@@ -262,7 +262,7 @@ namespace Mars.inPhoto.Core
 				var settings = BackgroundCorrection.Properties.Settings.Default;
 
 				backgroundCorrectionProcessor.IsEnabled = settings.Enabled;
-				backgroundCorrectionProcessor.CorrectionMode = (BackgroundCorrectionMode)(settings.Mode);
+				backgroundCorrectionProcessor.CorrectionMode = (BackgroundCorrectionMode)settings.Mode;
 				backgroundCorrectionProcessor.CorrectionPreset = BackgroundCorrection.CorrectionPreset.FindByName(settings.Preset);
 
 				// Only the Preview bit is switched; the other mode flags are kept.

@@ -102,7 +102,7 @@ namespace Mars.inPhoto.Core.Bootstrap
 
 		private static void SetCurrentDirectory()
 		{
-			System.IO.Directory.SetCurrentDirectory(Application.StartupPath);
+			Directory.SetCurrentDirectory(Application.StartupPath);
 		}
 
 		protected void StartTwainMessenger()
