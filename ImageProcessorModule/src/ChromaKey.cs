@@ -249,7 +249,6 @@ namespace ImageProcessorModule
             Settings.Default.ChromakeyLowerBound = LowerBound;
             Settings.Default.ChromakeyUpperBound = UpperBound;
             Settings.Default.ChromakeyGain = Soften;
-            Settings.Default.ChromakeyBackground = (int) Background;
             Settings.Default.ChromakeyBackgroundCustomColor = CustomColor;
             Settings.Default.ChromakeyBackgroundCustomImage = CustomImage;
         }
